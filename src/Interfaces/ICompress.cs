@@ -1,0 +1,7 @@
+namespace IdeasApp.Interfaces
+{
+    public interface ICompress
+    {
+        byte[] Compress(byte[] data);
+    }
+}
