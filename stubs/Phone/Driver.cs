@@ -1,6 +1,7 @@
 // Drives the app as a person does on the phone: it starts the real App on the platform stand-in, shows
 // its pages, catches its alerts, and finds, taps and writes into views. The text screen and the tests use it.
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Net;
 using System.Reflection;
 using IdeasApp;
@@ -60,18 +61,21 @@ namespace Phone
             page.SendAppearing();
         }
 
-        // Runs the main loop until an alert waits, or until nothing but timer ticks has run for a while
-        // and no request is on its way.
+        // Runs the main loop until an alert waits, or until for a while nothing but timer ticks has run on it,
+        // no work waits for the thread pool and no request is on its way.
         public void Settle(int timeoutMs = 30000)
         {
             var waited = Stopwatch.StartNew();
-            var start = platform.Now;
+            long quietSince = Environment.TickCount64;
             while (waited.ElapsedMilliseconds < timeoutMs)
             {
                 platform.RunPending();
                 if (Alerts.Count > 0)
                     return;
-                if (Http.InFlight == 0 && platform.Now - (platform.LastActivity > start ? platform.LastActivity : start) > TimeSpan.FromMilliseconds(250))
+                if (ThreadPool.PendingWorkItemCount > 0)
+                    quietSince = Environment.TickCount64;
+                quietSince = Math.Max(quietSince, Math.Max(platform.LastActivity, Http.LastChange));
+                if (Http.InFlight == 0 && Environment.TickCount64 - quietSince > 250)
                     return;
                 Thread.Sleep(5);
             }
@@ -193,33 +197,28 @@ namespace Phone
             return true;
         }
 
-        // Counts the requests on their way, from the HTTP handler's own diagnostic events.
-        sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        // Counts the requests on their way, from HttpClient's own events: a request ends once its answer is read.
+        sealed class HttpWatch : EventListener
         {
             int inFlight;
+            long lastChange;
             public int InFlight => Volatile.Read(ref inFlight);
+            public long LastChange => Interlocked.Read(ref lastChange);
 
-            public HttpWatch()
+            protected override void OnEventSourceCreated(EventSource source)
             {
-                DiagnosticListener.AllListeners.Subscribe(this);
+                if (source.Name == "System.Net.Http")
+                    EnableEvents(source, EventLevel.Informational);
             }
 
-            public void OnNext(DiagnosticListener listener)
+            protected override void OnEventWritten(EventWrittenEventArgs e)
             {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    listener.Subscribe(this);
-            }
-
-            public void OnNext(KeyValuePair<string, object> e)
-            {
-                if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                if (e.EventName == "RequestStart")
                     Interlocked.Increment(ref inFlight);
-                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                else if (e.EventName == "RequestStop")
                     Interlocked.Decrement(ref inFlight);
+                Interlocked.Exchange(ref lastChange, Environment.TickCount64);
             }
-
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
         }
     }
 }

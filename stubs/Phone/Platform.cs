@@ -17,9 +17,9 @@ namespace Phone
         readonly Thread main = Thread.CurrentThread;
         readonly Stopwatch clock = Stopwatch.StartNew();
 
-        // When the loop last ran something other than a timer tick.
-        public TimeSpan LastActivity { get; private set; }
-        public TimeSpan Now => clock.Elapsed;
+        // When the loop last ran something other than a timer tick (Environment.TickCount64).
+        public long LastActivity { get; private set; }
+        TimeSpan Now => clock.Elapsed;
 
         public static Platform Init()
         {
@@ -44,7 +44,7 @@ namespace Phone
             while (queue.TryDequeue(out var action))
             {
                 action();
-                LastActivity = Now;
+                LastActivity = Environment.TickCount64;
             }
         }
 
