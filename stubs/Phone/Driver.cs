@@ -104,20 +104,10 @@ namespace Phone
                 .FirstOrDefault(f => typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(CurrentPage) == element)?.Name;
         }
 
-        // A visible view of the current page by x:Name, or by its text.
+        // A visible view of the current page by x:Name, or a button by its text.
         public T Find<T>(string nameOrText) where T : Element
         {
-            return VisibleViews().OfType<T>().FirstOrDefault(v => NameOf(v) == nameOrText || TextOf(v) == nameOrText);
-        }
-
-        static string TextOf(Element element)
-        {
-            return element switch
-            {
-                Button button => button.Text,
-                Label label => label.Text,
-                _ => null,
-            };
+            return VisibleViews().OfType<T>().FirstOrDefault(v => NameOf(v) == nameOrText || (v as Button)?.Text == nameOrText);
         }
 
         public bool Tap(string nameOrText)

@@ -1,7 +1,6 @@
 // Stand-in for the phone's Xamarin.Forms platform, which can't run here: a main thread whose loop runs
 // what the app posts to it and its timers in real time, animations that finish at once, and no renderer.
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -13,13 +12,12 @@ namespace Phone
     public sealed class Platform : IPlatformServices, ISystemResourcesProvider
     {
         readonly ConcurrentQueue<Action> queue = new ConcurrentQueue<Action>();
-        readonly List<(TimeSpan due, TimeSpan every, Func<bool> callback)> timers = new List<(TimeSpan, TimeSpan, Func<bool>)>();
+        readonly List<(long due, long every, Func<bool> callback)> timers = new List<(long, long, Func<bool>)>();
         readonly Thread main = Thread.CurrentThread;
-        readonly Stopwatch clock = Stopwatch.StartNew();
 
         // When the loop last ran something other than a timer tick (Environment.TickCount64).
         public long LastActivity { get; private set; }
-        TimeSpan Now => clock.Elapsed;
+        static long Now => Environment.TickCount64;
 
         public static Platform Init()
         {
@@ -44,7 +42,7 @@ namespace Phone
             while (queue.TryDequeue(out var action))
             {
                 action();
-                LastActivity = Environment.TickCount64;
+                LastActivity = Now;
             }
         }
 
@@ -76,7 +74,7 @@ namespace Phone
         public void BeginInvokeOnMainThread(Action action) => queue.Enqueue(action);
         public Ticker CreateTicker() => new InstantTicker();
         public void StartTimer(TimeSpan interval, Func<bool> callback) =>
-            BeginInvokeOnMainThread(() => timers.Add((Now + interval, interval, callback)));
+            BeginInvokeOnMainThread(() => timers.Add((Now + (long)interval.TotalMilliseconds, (long)interval.TotalMilliseconds, callback)));
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public string GetHash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
         public string GetMD5Hash(string input) => GetHash(input);

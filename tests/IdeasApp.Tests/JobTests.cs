@@ -175,6 +175,18 @@ public class JobTests : IClassFixture<ServerFixture>
         Assert.False(Directory.Exists(Path.Combine(server.Data, "carla", "Compost")));
     }
 
+    // The opened idea's labels, then, behind "Adjuntos", the buttons of its attachments.
+    static void AssertOpened(Driver phone, string title, string state, string text, params string[] attachments)
+    {
+        Assert.Equal(title, Text(phone, "IdeaTitulolb"));
+        Assert.Equal("Estado de la Idea: " + state, Text(phone, "IdeaEstadolb"));
+        Assert.Equal("Fecha de Creación: 2026-01-02 10:00", Text(phone, "IdeaFechalb"));
+        Assert.Equal("Archivos Adjuntos: " + attachments.Length, Text(phone, "IdeaArchlb"));
+        Assert.Equal(text, Text(phone, "Texto"));
+        phone.Tap("Adjuntos");
+        Assert.Equal(attachments, new[] { "AudioBtn", "FotoBtn", "VideoBtn" }.Where(b => phone.Find<Button>(b) != null));
+    }
+
     [Fact]
     public void MyIdeasListsTheUsersIdeasAndOpensOne()
     {
@@ -182,16 +194,7 @@ public class JobTests : IClassFixture<ServerFixture>
         phone.Tap("MiIdeaBtn");
         Assert.Equal(new[] { "Huerto", "Reciclaje" }, Driver.Rows(phone.Find<ListView>("ListaIdeas")));
         phone.Pick(0);
-
-        Assert.Equal("Huerto", Text(phone, "IdeaTitulolb"));
-        Assert.Equal("Estado de la Idea: Pendiente", Text(phone, "IdeaEstadolb"));
-        Assert.Equal("Fecha de Creación: 2026-01-02 10:00", Text(phone, "IdeaFechalb"));
-        Assert.Equal("Archivos Adjuntos: 2", Text(phone, "IdeaArchlb"));
-        Assert.Equal("Tomates en el techo", Text(phone, "Texto"));
-        phone.Tap("Adjuntos");
-        Assert.NotNull(phone.Find<Button>("AudioBtn"));
-        Assert.NotNull(phone.Find<Button>("FotoBtn"));
-        Assert.Null(phone.Find<Button>("VideoBtn"));
+        AssertOpened(phone, "Huerto", "Pendiente", "Tomates en el techo", "AudioBtn", "FotoBtn");
     }
 
     [Fact]
@@ -201,12 +204,6 @@ public class JobTests : IClassFixture<ServerFixture>
         phone.Tap("AprovBtn");
         Assert.Equal(new[] { "Parque   //   dario" }, Driver.Rows(phone.Find<ListView>("ListaIdeas")));
         phone.Pick(0);
-
-        Assert.Equal("Parque", Text(phone, "IdeaTitulolb"));
-        Assert.Equal("Estado de la Idea: Aprobada", Text(phone, "IdeaEstadolb"));
-        Assert.Equal("Archivos Adjuntos: 1", Text(phone, "IdeaArchlb"));
-        Assert.Equal("Un parque nuevo", Text(phone, "Texto"));
-        phone.Tap("Adjuntos");
-        Assert.NotNull(phone.Find<Button>("VideoBtn"));
+        AssertOpened(phone, "Parque", "Aprobada", "Un parque nuevo", "VideoBtn");
     }
 }
