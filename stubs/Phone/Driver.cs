@@ -1,6 +1,5 @@
 // Drives the app as a person does on the phone: it starts the real App on the platform stand-in, shows
 // its pages, catches its alerts, and finds, taps and writes into views. The text screen and the tests use it.
-using System.Diagnostics;
 using System.Diagnostics.Tracing;
 using System.Net;
 using System.Reflection;
@@ -14,7 +13,6 @@ namespace Phone
     {
         static readonly HttpWatch Http = new HttpWatch();
         readonly Platform platform;
-        readonly HashSet<Element> hooked = new HashSet<Element>();
 
         public App App { get; }
         public List<AlertArguments> Alerts { get; } = new List<AlertArguments>();
@@ -52,7 +50,7 @@ namespace Phone
         void Show(Page page)
         {
             page.IsPlatformEnabled = true;
-            if (page is NavigationPage navigation && hooked.Add(page))
+            if (page is NavigationPage navigation)
             {
                 navigation.PropertyChanging += (_, e) => { if (e.PropertyName == "CurrentPage") navigation.CurrentPage?.SendDisappearing(); };
                 navigation.PropertyChanged += (_, e) => { if (e.PropertyName == "CurrentPage") Show(navigation.CurrentPage); };
@@ -65,9 +63,8 @@ namespace Phone
         // no work waits for the thread pool and no request is on its way.
         public void Settle(int timeoutMs = 30000)
         {
-            var waited = Stopwatch.StartNew();
-            long quietSince = Environment.TickCount64;
-            while (waited.ElapsedMilliseconds < timeoutMs)
+            long quietSince = Environment.TickCount64, deadline = quietSince + timeoutMs;
+            while (Environment.TickCount64 < deadline)
             {
                 platform.RunPending();
                 if (Alerts.Count > 0)
