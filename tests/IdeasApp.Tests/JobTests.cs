@@ -206,4 +206,32 @@ public class JobTests : IClassFixture<ServerFixture>
         phone.Pick(0);
         AssertOpened(phone, "Parque", "Aprobada", "Un parque nuevo", "VideoBtn");
     }
+
+    [Fact]
+    public void BackGoesFromAnAttachmentToTheIdeaToTheListToTheMenuAndStaysThere()
+    {
+        using var phone = LogIn("carla", "huerta");
+        phone.Tap("MiIdeaBtn");
+        phone.Pick(0);
+        phone.Tap("Adjuntos");
+        phone.Tap("AudioBtn");
+        Assert.NotNull(phone.Find<Button>("Reproducir"));
+        Assert.Null(phone.Find<Label>("IdeaTitulolb"));
+
+        phone.Back();
+        Assert.Equal("Huerto", Text(phone, "IdeaTitulolb"));
+        Assert.Null(phone.Find<Button>("Reproducir"));
+        Assert.Null(phone.Find<ListView>("ListaIdeas"));
+
+        phone.Back();
+        Assert.NotNull(phone.Find<ListView>("ListaIdeas"));
+        Assert.Null(phone.Find<Label>("IdeaTitulolb"));
+        Assert.IsType<IdeasApp.Opciones.MisIdeas>(phone.CurrentPage);
+
+        phone.Back();
+        Assert.IsType<SelectMenu>(phone.CurrentPage);
+        phone.Back();
+        Assert.IsType<SelectMenu>(phone.CurrentPage);
+        Assert.NotNull(phone.Find<Button>("MiIdeaBtn"));
+    }
 }
