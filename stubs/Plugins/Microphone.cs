@@ -102,15 +102,10 @@ namespace Android.Media
             IsPlaying = false;
         }
 
-        public void Stop()
+        public void Reset()
         {
             IsPlaying = false;
             prepared = false;
-        }
-
-        public void Reset()
-        {
-            Stop();
             source?.Dispose();
             source = null;
         }

@@ -1,5 +1,5 @@
 // Stand-in for Plugin.Permissions (not served here), the phone's permission system:
-// every permission is Granted unless a caller has set another status.
+// every permission is Granted.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
@@ -22,16 +22,9 @@ namespace Plugin.Permissions
 {
     public class Permissions
     {
-        readonly Dictionary<Permission, PermissionStatus> statuses = new Dictionary<Permission, PermissionStatus>();
-
-        public void SetStatus(Permission permission, PermissionStatus status)
-        {
-            statuses[permission] = status;
-        }
-
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
-            return Task.FromResult(statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted);
+            return Task.FromResult(PermissionStatus.Granted);
         }
 
         public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission)
