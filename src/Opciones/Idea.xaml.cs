@@ -111,13 +111,15 @@ namespace IdeasApp.Opciones
                     Device.StartTimer(TimeSpan.FromSeconds(0.01), () =>
                     {
                         elapsedTime();                        
-                        return true;
+                        return grabacion;
                     });
                     Cronometro.IsVisible = true;
                     rutaAudio = DependencyService.Get<IRecorder>().Grabar(filenameAudio);                    
                     grabacion = true;
                     Grabar.IsVisible = false;
                     Parar.IsVisible = true;                    
+                    Eliminar.IsVisible = false;
+                    EliminarLb.IsVisible = false;
                 }
                 catch (Exception e)
                 {
@@ -368,8 +370,20 @@ namespace IdeasApp.Opciones
                         LabelProgress.Text = "Cargando Archivos...";
                         var httpClient = new HttpClient();                        
                         string UrlValTitulo = "http://203.0.113.41:4567/HelloApp/api/title/" + Uri.EscapeDataString(user ?? string.Empty) + "/" + Uri.EscapeDataString(titulo);
-                        var resp = await httpClient.GetAsync(UrlValTitulo);
-                        var result = await resp.Content.ReadAsStringAsync();
+                        string result;
+                        try
+                        {
+                            var resp = await httpClient.GetAsync(UrlValTitulo);
+                            result = await resp.Content.ReadAsStringAsync();
+                        }
+                        catch (Exception e)
+                        {
+                            await DisplayAlert("Fallo", e.Message + " El Archivo no puede ser subido, vuelva a intentar", "OK");
+                            LabelProgress.Text = "";
+                            ProgBar.Progress = 0;
+                            upload = false;
+                            return;
+                        }
                         if (result == "true")
                         {
                             string textoIdea = EdiTexto.Text;
@@ -441,6 +455,7 @@ namespace IdeasApp.Opciones
                                             var multipartFormDataContent = new MultipartFormDataContent();
                                             multipartFormDataContent.Add(new StreamContent(stream), "\"file\"", $"\"{_mediaFilePhoto.Path}\"");
                                             var response = await httpClient2.PostAsync(uploadServiceBaseAddress, multipartFormDataContent);
+                                            response.EnsureSuccessStatusCode();
                                             await ProgBar.ProgressTo(0.75, 900, Easing.Linear);
                                             LabelProgress.Text = "Cargando Archivos...";
                                         }
@@ -464,6 +479,7 @@ namespace IdeasApp.Opciones
                                             var multipartFormDataContent = new MultipartFormDataContent();
                                             multipartFormDataContent.Add(new StreamContent(stream), "\"file\"", $"\"{_mediaFileVideo.Path}\"");
                                             var response = await httpClient2.PostAsync(uploadServiceBaseAddress, multipartFormDataContent);
+                                            response.EnsureSuccessStatusCode();
                                             await ProgBar.ProgressTo(1, 1000, Easing.Linear);
                                             LabelProgress.Text = "Cargando Archivos...";
                                         }
