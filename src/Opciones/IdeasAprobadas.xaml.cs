@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 using Plugin.Connectivity;
@@ -30,7 +31,7 @@ namespace IdeasApp.Opciones
         }
         public Task<bool> UserName(String u)
         {
-            return Task.Run(async () =>
+            return Device.InvokeOnMainThreadAsync(async () =>
             {
                 user = u;
                 if (CrossConnectivity.Current.IsConnected)
@@ -63,7 +64,7 @@ namespace IdeasApp.Opciones
                 {
                     HttpResponseMessage response = await client.GetAsync(uri);
                     string content = await response.Content.ReadAsStringAsync();
-                    var AAA = content.Split('[', ',', ']', '"').Where(x => !String.IsNullOrEmpty(x)).ToArray();
+                    var AAA = JsonSerializer.Deserialize<string[][]>(content).SelectMany(x => x).Where(x => !String.IsNullOrEmpty(x)).ToArray();
                     AAA = AAA.Where(x => !String.IsNullOrEmpty(x)).ToArray();
                     while (i < AAA.Length)
                     {
@@ -305,7 +306,7 @@ namespace IdeasApp.Opciones
             }
         }
 
-        public void ListaIdeasClick(object sender, EventArgs args)
+        public async void ListaIdeasClick(object sender, EventArgs args)
         {
             if (!LayoutLista.IsVisible)
             {
@@ -323,7 +324,7 @@ namespace IdeasApp.Opciones
                 LayoutLista.IsVisible = true;
                 LayoutLista.AnchorX = 0;
                 LayoutLista.RotationY = 180;
-                LayoutLista.RotateYTo(0, 1000, Easing.CubicOut);
+                await LayoutLista.RotateYTo(0, 1000, Easing.CubicOut);
                 LayoutLista.AnchorX = 0.5;
             }
         }
@@ -347,22 +348,34 @@ namespace IdeasApp.Opciones
                     String usuario = TituloString.Substring(TituloString.LastIndexOf(" ") + 1);
                     ((ListView)sender).SelectedItem = null;
 
-                    var client2 = new HttpClient();
-                    string uri = "http://203.0.113.10:4567/HelloApp/api/misideasdetalle/" + usuario + "/" + ideaTitulo;
-                    HttpResponseMessage response2 = await client2.GetAsync(uri);
-                    string content2 = await response2.Content.ReadAsStringAsync();
-                    var lista1 = content2.Split('[', ',', ']', '"').ToList();
-                    lista1 = lista1.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
-                    string fecha = lista1[0].ToString();
-                    string estado = lista1[1].ToString();
+                    string fecha, estado;
+                    List<string> lisat;
+                    try
+                    {
+                        var client2 = new HttpClient();
+                        string uri = "http://203.0.113.10:4567/HelloApp/api/misideasdetalle/" + usuario + "/" + Uri.EscapeDataString(ideaTitulo);
+                        HttpResponseMessage response2 = await client2.GetAsync(uri);
+                        string content2 = await response2.Content.ReadAsStringAsync();
+                        var lista1 = content2.Split('[', ',', ']', '"').ToList();
+                        lista1 = lista1.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+                        fecha = lista1[0].ToString();
+                        estado = lista1[1].ToString();
 
-                    var client3 = new HttpClient();
-                    string uri3 = "http://203.0.113.10:4567/HelloApp/api/misideafiles/" + usuario + "/" + ideaTitulo;
-                    HttpResponseMessage response3 = await client3.GetAsync(uri3);
-                    string content3 = await response3.Content.ReadAsStringAsync();
-                    var lista = content3.Split('[', ',', ']', '"');
-                    List<string> lisat = lista.ToList();
-                    lisat = lisat.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+                        var client3 = new HttpClient();
+                        string uri3 = "http://203.0.113.10:4567/HelloApp/api/misideafiles/" + usuario + "/" + Uri.EscapeDataString(ideaTitulo);
+                        HttpResponseMessage response3 = await client3.GetAsync(uri3);
+                        string content3 = await response3.Content.ReadAsStringAsync();
+                        var lista = JsonSerializer.Deserialize<string[]>(content3);
+                        lisat = lista.ToList();
+                        lisat = lisat.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+                    }
+                    catch (Exception ex)
+                    {
+                        await DisplayAlert("Fallo", ex.Message, "OK");
+                        ActInd.IsRunning = false;
+                        ListaIdeas.IsEnabled = true;
+                        return;
+                    }
 
                     IdeaTitulolb.Text = ideaTitulo;
                     IdeaEstadolb.Text = "Estado de la Idea: " + estado;
@@ -676,6 +689,8 @@ namespace IdeasApp.Opciones
                             videoPlayer.Source = pathfile1;
                         }
                     }
+                    ActInd.IsRunning = false;
+                    ListaIdeas.IsEnabled = true;
                 }
             }
             else

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -28,7 +29,7 @@ namespace IdeasApp.Opciones
 
         public Task<bool> UserName(String u)
         {
-            return Task.Run(async () =>
+            return Device.InvokeOnMainThreadAsync(async () =>
             {
                 user = u;
                 if (CrossConnectivity.Current.IsConnected)
@@ -66,7 +67,7 @@ namespace IdeasApp.Opciones
                     var response = await httpClient.GetAsync(url);
                     String content_Response = await response.Content.ReadAsStringAsync();
 
-                    System.Collections.Generic.List<string> list = content_Response.Split('[', ',', ']', '"').
+                    System.Collections.Generic.List<string> list = JsonSerializer.Deserialize<string[]>(content_Response).
                                                                     Where(x => !string.IsNullOrEmpty(x) && !x.Trim().Equals("null")).ToList();
 
                     list = list.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
@@ -266,7 +267,7 @@ namespace IdeasApp.Opciones
             
         }
 
-        public void ListaIdeasClick(object sender, EventArgs args)
+        public async void ListaIdeasClick(object sender, EventArgs args)
         {
             if (LayoutLista.IsVisible == false)
             {
@@ -285,7 +286,7 @@ namespace IdeasApp.Opciones
                 LayoutLista.IsVisible = true;
                 LayoutLista.AnchorX = 0;
                 LayoutLista.RotationY = 180;
-                LayoutLista.RotateYTo(0, 1000, Easing.CubicOut);
+                await LayoutLista.RotateYTo(0, 1000, Easing.CubicOut);
                 LayoutLista.AnchorX = 0.5;
             }
                       
@@ -303,31 +304,43 @@ namespace IdeasApp.Opciones
                 ListaIdeas.IsEnabled = false;
 
                 var ideatitulo = (((Idea)e.SelectedItem).Titulo);        
-                string ideaTitulo = ideatitulo.Replace("Idea ", "");
+                string ideaTitulo = ideatitulo;
 
                 ((ListView)sender).SelectedItem = null;
-                //Obtiene los datos según la idea
-                HttpClient httpClient = new HttpClient();
-                var url = ("http://203.0.113.41:4567/HelloApp/api/misideasdetalle/" + user + "/" + ideaTitulo);
-                var response = await httpClient.GetAsync(url);
-                String content_Response = await response.Content.ReadAsStringAsync();
+                String fecha, estado;
+                System.Collections.Generic.List<string> lista;
+                try
+                {
+                    //Obtiene los datos según la idea
+                    HttpClient httpClient = new HttpClient();
+                    var url = ("http://203.0.113.41:4567/HelloApp/api/misideasdetalle/" + user + "/" + Uri.EscapeDataString(ideaTitulo));
+                    var response = await httpClient.GetAsync(url);
+                    String content_Response = await response.Content.ReadAsStringAsync();
 
-                System.Collections.Generic.List<string> list = content_Response.Split('[', ',', ']', '"').ToList();
-                list = list.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
+                    System.Collections.Generic.List<string> list = content_Response.Split('[', ',', ']', '"').ToList();
+                    list = list.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
 
-                String fecha = (list[0]).ToString();
-                String estado = (list[1]).ToString();
+                    fecha = (list[0]).ToString();
+                    estado = (list[1]).ToString();
 
-                //Obtiene los distintos archivos adjuntos que tenga la idea
-                HttpClient httpClientic = new HttpClient();
-                var urlic = ("http://203.0.113.41:4567/HelloApp/api/misideafiles/" + user + "/" + ideaTitulo);
-                var responseic = await httpClientic.GetAsync(urlic);
-                String content_Responseic = await responseic.Content.ReadAsStringAsync();
+                    //Obtiene los distintos archivos adjuntos que tenga la idea
+                    HttpClient httpClientic = new HttpClient();
+                    var urlic = ("http://203.0.113.41:4567/HelloApp/api/misideafiles/" + user + "/" + Uri.EscapeDataString(ideaTitulo));
+                    var responseic = await httpClientic.GetAsync(urlic);
+                    String content_Responseic = await responseic.Content.ReadAsStringAsync();
 
-                string[] listic = content_Responseic.Split('[', ',', ']', '"');
-                System.Collections.Generic.List<string> lista = listic.ToList();
+                    string[] listic = JsonSerializer.Deserialize<string[]>(content_Responseic);
+                    lista = listic.ToList();
 
-                lista = lista.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
+                    lista = lista.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Fallo", ex.Message, "OK");
+                    ActInd.IsRunning = false;
+                    ListaIdeas.IsEnabled = true;
+                    return;
+                }
                 //Datos de la idea
                 IdeaTitulolb.Text = ideaTitulo;
                 IdeaEstadolb.Text = "Estado de la Idea: " + estado;
@@ -648,6 +661,8 @@ namespace IdeasApp.Opciones
                         videoPlayer.Source = pathfile1;
                     }
                 }
+                ActInd.IsRunning = false;
+                ListaIdeas.IsEnabled = true;
             }
             else
             {

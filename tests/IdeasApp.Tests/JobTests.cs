@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -22,6 +24,8 @@ public class ServerFixture
         File.WriteAllLines(Path.Combine(Data, "usuarios.txt"), new[] { "ana:secreta", "carla:huerta" });
         AddIdea("carla", "Huerto", "Pendiente", ("Huerto.txt", "Tomates en el techo"), ("foto.jpg", "jpg"), ("nota.wav", "wav"));
         AddIdea("carla", "Reciclaje", "Pendiente", ("Reciclaje.txt", "Separar la basura"));
+        AddIdea("carla", "Idea de riego, por goteo", "Aprobada", ("Idea de riego, por goteo.txt", "Regar de noche"));
+        AddIdea("carla", "Todo junto", "Aprobada", ("Todo junto.txt", "Cinco archivos"), ("a.jpg", "jpg"), ("b.wav", "wav"), ("c.mp4", "mp4"), ("d.png", "png"));
         AddIdea("dario", "Parque", "Aprobada", ("Parque.txt", "Un parque nuevo"), ("paseo.mp4", "mp4"));
         AddIdea("dario", "Puente", "Pendiente", ("Puente.txt", "Un puente"));
 
@@ -83,6 +87,9 @@ public class JobTests : IClassFixture<ServerFixture>
     }
 
     static string Text(Driver phone, string label) => phone.Find<Label>(label).Text;
+
+    // The phone's requests go nowhere: the server can't be reached.
+    static void Unreachable() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
 
     [Fact]
     public void LogInShowsTheMenuAndRemembersTheUser()
@@ -166,6 +173,10 @@ public class JobTests : IClassFixture<ServerFixture>
         Assert.Equal("La Idea necesita un título!", AlertOf(phone));
         phone.Write("TemaIdea", "Huerto");
         phone.Write("EdiTexto", "Otra vez");
+        Unreachable();
+        phone.Tap("Subir");
+        Assert.EndsWith("El Archivo no puede ser subido, vuelva a intentar", AlertOf(phone));
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + server.Port);
         phone.Tap("Subir");
         Assert.StartsWith("El Título de la Idea ya existe", AlertOf(phone));
         phone.Write("TemaIdea", "Compost");
@@ -187,14 +198,36 @@ public class JobTests : IClassFixture<ServerFixture>
         Assert.Equal(attachments, new[] { "AudioBtn", "FotoBtn", "VideoBtn" }.Where(b => phone.Find<Button>(b) != null));
     }
 
+    // An idea of five files is not opened, nor one the server can't be asked for; the list is ready again.
+    static void AssertNotOpened(Driver phone, int row)
+    {
+        phone.Pick(row);
+        AssertListReady(phone);
+        Unreachable();
+        phone.Pick(0);
+        Assert.StartsWith("Connection refused", AlertOf(phone));
+        AssertListReady(phone);
+    }
+
+    static void AssertListReady(Driver phone)
+    {
+        Assert.True(phone.Find<ListView>("ListaIdeas").IsEnabled);
+        Assert.False(phone.Find<ActivityIndicator>("ActInd").IsRunning);
+    }
+
     [Fact]
     public void MyIdeasListsTheUsersIdeasAndOpensOne()
     {
         using var phone = LogIn("carla", "huerta");
         phone.Tap("MiIdeaBtn");
-        Assert.Equal(new[] { "Huerto", "Reciclaje" }, Driver.Rows(phone.Find<ListView>("ListaIdeas")));
+        Assert.Equal(new[] { "Huerto", "Idea de riego, por goteo", "Reciclaje", "Todo junto" }, Driver.Rows(phone.Find<ListView>("ListaIdeas")));
         phone.Pick(0);
         AssertOpened(phone, "Huerto", "Pendiente", "Tomates en el techo", "AudioBtn", "FotoBtn");
+        phone.Tap("Lista");
+        phone.Pick(1);
+        AssertOpened(phone, "Idea de riego, por goteo", "Aprobada", "Regar de noche");
+        phone.Tap("Lista");
+        AssertNotOpened(phone, 3);
     }
 
     [Fact]
@@ -202,9 +235,15 @@ public class JobTests : IClassFixture<ServerFixture>
     {
         using var phone = LogIn("carla", "huerta");
         phone.Tap("AprovBtn");
-        Assert.Equal(new[] { "Parque   //   dario" }, Driver.Rows(phone.Find<ListView>("ListaIdeas")));
-        phone.Pick(0);
+        var rows = Driver.Rows(phone.Find<ListView>("ListaIdeas"));
+        Assert.Equal(new[] { "Idea de riego, por goteo   //   carla", "Parque   //   dario", "Todo junto   //   carla" }, rows.Order());
+        phone.Pick(rows.IndexOf("Parque   //   dario"));
         AssertOpened(phone, "Parque", "Aprobada", "Un parque nuevo", "VideoBtn");
+        phone.Tap("Lista");
+        phone.Pick(rows.IndexOf("Idea de riego, por goteo   //   carla"));
+        AssertOpened(phone, "Idea de riego, por goteo", "Aprobada", "Regar de noche");
+        phone.Tap("Lista");
+        AssertNotOpened(phone, rows.IndexOf("Todo junto   //   carla"));
     }
 
     [Fact]
