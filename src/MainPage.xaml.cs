@@ -102,7 +102,7 @@ namespace IdeasApp
                                 }
                                 ActInd.IsRunning = false;
                                 var SelectM = new SelectMenu();
-                                SelectM.UserName(username.Text.ToString());
+                                SelectM.UserName(username.Text);
                                 await Navigation.PushAsync(SelectM);
 
                             }

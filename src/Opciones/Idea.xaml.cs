@@ -209,7 +209,7 @@ namespace IdeasApp.Opciones
                     return;
                 }
 
-                (_mediaFileVideo) = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
+                _mediaFileVideo = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
                 {                    
                     Name = "IdeaVideo.mp4",
                     Directory = "IdeasApp",
@@ -220,7 +220,7 @@ namespace IdeasApp.Opciones
                     return;
                 arcVideo = true;
                 CirImgVideo.Source = "grabarvideo16x16.png";
-                videoPlayer.Source = _mediaFileVideo.Path.ToString();
+                videoPlayer.Source = _mediaFileVideo.Path;
                 videoPlayer.IsVisible = true;
                 EliminarVideo.IsVisible = true;
                 EliminarVideoLb.IsVisible = true;
@@ -240,13 +240,13 @@ namespace IdeasApp.Opciones
                     await DisplayAlert("Videos no son soportados", ":( Permiso denegado para acceder a videos.", "OK");
                     return;
                 }
-                (_mediaFileVideo) = await CrossMedia.Current.PickVideoAsync();
+                _mediaFileVideo = await CrossMedia.Current.PickVideoAsync();
 
                 if (_mediaFileVideo == null)
                     return;
                 arcVideo = true;
                 CirImgVideo.Source = "grabarvideo16x16.png";
-                videoPlayer.Source = _mediaFileVideo.Path.ToString();
+                videoPlayer.Source = _mediaFileVideo.Path;
                 videoPlayer.IsVisible = true;
                 EliminarVideo.IsVisible = true;
                 EliminarVideoLb.IsVisible = true;
@@ -277,7 +277,7 @@ namespace IdeasApp.Opciones
                     return;
                 }
 
-                (_mediaFilePhoto) = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                _mediaFilePhoto = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     Directory = "IdeasApp",
                     Name = "IdeaPhoto.jpg",
@@ -311,7 +311,7 @@ namespace IdeasApp.Opciones
                     await DisplayAlert("Fotografias no soportadas", ":( Permiso para acceder a los albunes ha sido negado.", "OK");
                     return;
                 }
-                (_mediaFilePhoto) = await CrossMedia.Current.PickPhotoAsync();
+                _mediaFilePhoto = await CrossMedia.Current.PickPhotoAsync();
 
                 if (_mediaFilePhoto == null)                
                     return;
@@ -450,7 +450,7 @@ namespace IdeasApp.Opciones
                                     if (arcFoto && upload)
                                     {                                        
                                         var photoBytes = LeerStream(_mediaFilePhoto.GetStream());
-                                        using (var stream = new MemoryStream(DependencyService.Get<Interfaces.ICompress>().Compress(photoBytes)))
+                                        using (var stream = new MemoryStream(DependencyService.Get<ICompress>().Compress(photoBytes)))
                                         {
                                             var multipartFormDataContent = new MultipartFormDataContent();
                                             multipartFormDataContent.Add(new StreamContent(stream), "\"file\"", $"\"{_mediaFilePhoto.Path}\"");
@@ -474,7 +474,7 @@ namespace IdeasApp.Opciones
                                     if (arcVideo && upload)
                                     {                                        
                                         var videoBytes = LeerStream(_mediaFileVideo.GetStream());
-                                        using (var stream = new MemoryStream(DependencyService.Get<Interfaces.ICompress>().Compress(videoBytes)))
+                                        using (var stream = new MemoryStream(DependencyService.Get<ICompress>().Compress(videoBytes)))
                                         {
                                             var multipartFormDataContent = new MultipartFormDataContent();
                                             multipartFormDataContent.Add(new StreamContent(stream), "\"file\"", $"\"{_mediaFileVideo.Path}\"");
