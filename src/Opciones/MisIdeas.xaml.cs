@@ -74,7 +74,7 @@ namespace IdeasApp.Opciones
 
                     while (i < list.Count)
                     {
-                        IdeaList.Add(new Idea { Titulo = (list[i]).ToString() });
+                        IdeaList.Add(new Idea { Titulo = list[i] });
                         i++;
                     }
                     return IdeaList;
@@ -303,8 +303,7 @@ namespace IdeasApp.Opciones
                 ActInd.IsVisible = true;
                 ListaIdeas.IsEnabled = false;
 
-                var ideatitulo = (((Idea)e.SelectedItem).Titulo);        
-                string ideaTitulo = ideatitulo;
+                string ideaTitulo = ((Idea)e.SelectedItem).Titulo;
 
                 ((ListView)sender).SelectedItem = null;
                 String fecha, estado;
@@ -313,19 +312,19 @@ namespace IdeasApp.Opciones
                 {
                     //Obtiene los datos según la idea
                     HttpClient httpClient = new HttpClient();
-                    var url = ("http://203.0.113.41:4567/HelloApp/api/misideasdetalle/" + user + "/" + Uri.EscapeDataString(ideaTitulo));
+                    var url = "http://203.0.113.41:4567/HelloApp/api/misideasdetalle/" + user + "/" + Uri.EscapeDataString(ideaTitulo);
                     var response = await httpClient.GetAsync(url);
                     String content_Response = await response.Content.ReadAsStringAsync();
 
                     System.Collections.Generic.List<string> list = content_Response.Split('[', ',', ']', '"').ToList();
                     list = list.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
 
-                    fecha = (list[0]).ToString();
-                    estado = (list[1]).ToString();
+                    fecha = list[0];
+                    estado = list[1];
 
                     //Obtiene los distintos archivos adjuntos que tenga la idea
                     HttpClient httpClientic = new HttpClient();
-                    var urlic = ("http://203.0.113.41:4567/HelloApp/api/misideafiles/" + user + "/" + Uri.EscapeDataString(ideaTitulo));
+                    var urlic = "http://203.0.113.41:4567/HelloApp/api/misideafiles/" + user + "/" + Uri.EscapeDataString(ideaTitulo);
                     var responseic = await httpClientic.GetAsync(urlic);
                     String content_Responseic = await responseic.Content.ReadAsStringAsync();
 
@@ -377,7 +376,7 @@ namespace IdeasApp.Opciones
                     var extension = Path.GetExtension(pathfile1);
                     if (extension == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1);
                         Texto.Text = content;
                     }
                     if (extension == ".jpg" || extension == ".png" || extension == ".bmp" || extension == ".gif" || extension == ".webp")
@@ -401,7 +400,7 @@ namespace IdeasApp.Opciones
                     var extension2 = Path.GetExtension(pathfile2);
                     if (extension2 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2);
                         Texto.Text = content;
                     }
                     if (extension2 == ".jpg" || extension2 == ".png" || extension2 == ".bmp" || extension2 == ".gif" || extension2 == ".webp")
@@ -424,7 +423,7 @@ namespace IdeasApp.Opciones
                     var extension3 = Path.GetExtension(pathfile3);
                     if (extension3 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile3));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile3);
                         Texto.Text = content;
                     }
                     if (extension3 == ".jpg" || extension3 == ".png" || extension3 == ".bmp" || extension3 == ".gif" || extension3 == ".webp")
@@ -447,7 +446,7 @@ namespace IdeasApp.Opciones
                     var extension4 = Path.GetExtension(pathfile4);
                     if (extension4 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile4));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile4);
                         Texto.Text = content;
                     }
                     if (extension4 == ".jpg" || extension4 == ".png" || extension4 == ".bmp" || extension4 == ".gif" || extension4 == ".webp")
@@ -491,7 +490,7 @@ namespace IdeasApp.Opciones
 
                     if (extension == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1);
                         Texto.Text = content;
                     }
                     if (extension == ".jpg" || extension == ".png" || extension == ".bmp" || extension == ".gif" || extension == ".webp")
@@ -515,7 +514,7 @@ namespace IdeasApp.Opciones
                     var extension2 = Path.GetExtension(pathfile2);
                     if (extension2 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2);
                         Texto.Text = content;
                     }
                     if (extension2 == ".jpg" || extension2 == ".png" || extension2 == ".bmp" || extension2 == ".gif" || extension2 == ".webp")
@@ -538,7 +537,7 @@ namespace IdeasApp.Opciones
                     var extension3 = Path.GetExtension(pathfile3);
                     if (extension3 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile3));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile3);
                         Texto.Text = content;
                     }
                     if (extension3 == ".jpg" || extension3 == ".png" || extension3 == ".bmp" || extension3 == ".gif" || extension3 == ".webp")
@@ -578,7 +577,7 @@ namespace IdeasApp.Opciones
                     var extension = Path.GetExtension(pathfile1);
                     if (extension == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1);
                         Texto.Text = content;
                     }
 
@@ -602,7 +601,7 @@ namespace IdeasApp.Opciones
                     var extension2 = Path.GetExtension(pathfile2);
                     if (extension2 == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile2);
                         Texto.Text = content;
                     }
 
@@ -640,7 +639,7 @@ namespace IdeasApp.Opciones
 
                     if (extension == ".txt")
                     {
-                        string content = (DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1));
+                        string content = DependencyService.Get<ISaveAndLoad>().LoadText(pathfile1);
                         Texto.Text = content;
                     }
                     if (extension == ".jpg" || extension == ".png" || extension == ".bmp" || extension == ".gif" || extension == ".webp")
