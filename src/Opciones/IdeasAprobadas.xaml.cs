@@ -21,7 +21,6 @@ namespace IdeasApp.Opciones
             public string Titulo { get; set; }
         }
         string user;
-        bool clip;
         string audioPath;
         bool arcAdjuntos;
         public IdeasAprobadas()
@@ -64,13 +63,12 @@ namespace IdeasApp.Opciones
                 {
                     HttpResponseMessage response = await client.GetAsync(uri);
                     string content = await response.Content.ReadAsStringAsync();
-                    var AAA = JsonSerializer.Deserialize<string[][]>(content).SelectMany(x => x).Where(x => !String.IsNullOrEmpty(x)).ToArray();
-                    AAA = AAA.Where(x => !String.IsNullOrEmpty(x)).ToArray();
-                    while (i < AAA.Length)
+                    var titulosUsuarios = JsonSerializer.Deserialize<string[][]>(content).SelectMany(x => x).Where(x => !String.IsNullOrEmpty(x)).ToArray();
+                    while (i < titulosUsuarios.Length)
                     {
-                        String element = AAA[i].ToString();
+                        String element = titulosUsuarios[i];
                         i++;
-                        String element2 = AAA[i].ToString();
+                        String element2 = titulosUsuarios[i];
                         i++;
                         IdeaList.Add(new Idea { Titulo = element + "   //   " + element2 });
                     }
@@ -349,7 +347,7 @@ namespace IdeasApp.Opciones
                     ((ListView)sender).SelectedItem = null;
 
                     string fecha, estado;
-                    List<string> lisat;
+                    List<string> archivos;
                     try
                     {
                         var client2 = new HttpClient();
@@ -358,16 +356,16 @@ namespace IdeasApp.Opciones
                         string content2 = await response2.Content.ReadAsStringAsync();
                         var lista1 = content2.Split('[', ',', ']', '"').ToList();
                         lista1 = lista1.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
-                        fecha = lista1[0].ToString();
-                        estado = lista1[1].ToString();
+                        fecha = lista1[0];
+                        estado = lista1[1];
 
                         var client3 = new HttpClient();
                         string uri3 = "http://203.0.113.10:4567/HelloApp/api/misideafiles/" + usuario + "/" + Uri.EscapeDataString(ideaTitulo);
                         HttpResponseMessage response3 = await client3.GetAsync(uri3);
                         string content3 = await response3.Content.ReadAsStringAsync();
                         var lista = JsonSerializer.Deserialize<string[]>(content3);
-                        lisat = lista.ToList();
-                        lisat = lisat.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+                        archivos = lista.ToList();
+                        archivos = archivos.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
                     }
                     catch (Exception ex)
                     {
@@ -388,15 +386,15 @@ namespace IdeasApp.Opciones
                     videoPlayer.Source = null;
 
                     
-                    if (lisat.Count == 4)
+                    if (archivos.Count == 4)
                     {
                         arcAdjuntos = true;
                         IdeaArchlb.Text = "Archivos Adjuntos: 3";
 
-                        var elemt1 = lisat.ElementAt(0);
-                        var elemt2 = lisat.ElementAt(1);
-                        var elemt3 = lisat.ElementAt(2);
-                        var elemt4 = lisat.ElementAt(3);
+                        var elemt1 = archivos.ElementAt(0);
+                        var elemt2 = archivos.ElementAt(1);
+                        var elemt3 = archivos.ElementAt(2);
+                        var elemt4 = archivos.ElementAt(3);
 
                         String pathfile1 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt1);
                         String pathfile2 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt2);
@@ -501,14 +499,14 @@ namespace IdeasApp.Opciones
                             videoPlayer.Source = pathfile4;
                         }
                     }
-                    if (lisat.Count == 3)
+                    if (archivos.Count == 3)
                     {
                         arcAdjuntos = true;
                         IdeaArchlb.Text = "Archivos Adjuntos: 2";
 
-                        var elemt1 = lisat.ElementAt(0);
-                        var elemt2 = lisat.ElementAt(1);
-                        var elemt3 = lisat.ElementAt(2);
+                        var elemt1 = archivos.ElementAt(0);
+                        var elemt2 = archivos.ElementAt(1);
+                        var elemt3 = archivos.ElementAt(2);
                         
                         String pathfile1 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt1);
                         String pathfile2 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt2);
@@ -589,13 +587,13 @@ namespace IdeasApp.Opciones
                             videoPlayer.Source = pathfile3;
                         }
                     }
-                    if (lisat.Count == 2)
+                    if (archivos.Count == 2)
                     {
                         arcAdjuntos = true;
                         IdeaArchlb.Text = "Archivos Adjuntos: 1";
 
-                        var elemt1 = lisat.ElementAt(0);
-                        var elemt2 = lisat.ElementAt(1);
+                        var elemt1 = archivos.ElementAt(0);
+                        var elemt2 = archivos.ElementAt(1);
 
                         String pathfile1 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt1);
                         String pathfile2 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt2);
@@ -652,11 +650,11 @@ namespace IdeasApp.Opciones
                             videoPlayer.Source = pathfile2;
                         }
                     }
-                    if (lisat.Count == 1)
+                    if (archivos.Count == 1)
                     {
                         arcAdjuntos = false;
                         IdeaArchlb.Text = "Archivos Adjuntos: 0";
-                        var elemt1 = lisat.ElementAt(0);
+                        var elemt1 = archivos.ElementAt(0);
                         String pathfile1 = await DependencyService.Get<IDownload>().Download(usuario, ideaTitulo, elemt1);
                         
                         ActInd.IsRunning = false;
@@ -718,7 +716,6 @@ namespace IdeasApp.Opciones
                 LayoutLista.RotationY = 180;
                 await LayoutLista.RotateYTo(0, 1000, Easing.CubicOut);
                 LayoutLista.AnchorX = 0.5;
-                clip = false;
             }
         }
         protected override bool OnBackButtonPressed()
@@ -749,7 +746,7 @@ namespace IdeasApp.Opciones
                 layout.Animate("invis", callback, start, end, rate, length, easing);
                 LayoutIdea.IsVisible = true;
 
-                return (true);
+                return true;
             }
             else if (LayoutIdea.IsVisible)
             {
@@ -770,7 +767,6 @@ namespace IdeasApp.Opciones
                 LayoutClip.IsVisible = false;
                 LayoutClip.HeightRequest = 0;
 
-                LayoutLista.IsVisible = true;
                 LayoutLista.IsVisible = true;
                 LayoutLista.AnchorX = 0;
                 LayoutLista.RotationY = 180;
